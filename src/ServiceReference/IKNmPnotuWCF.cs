@@ -20,6 +20,7 @@ namespace KNmPnotuBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [OperationContract(Action = "http://kactus/IKNmPnotuWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmPnotuWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [OperationContract(Action = "http://kactus/IKNmPnotuWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmPnotuWCF/AS_GetParamsResponse")]
