@@ -73,6 +73,9 @@ namespace KNmPnotuBD.Tests
                 Assert.Equal(rows, bridge.AS_GetRecords("Applied", -1, out count, 0, null, ref parameters, ref owner));
                 Assert.Equal(2, count);
                 Assert.Equal("", parameters);
+                parameters = new object[] { "filter" };
+                bridge.AS_GetRecords("Applied", 1, out count, 0, "", ref parameters, ref owner);
+                Assert.Equal("", parameters);
                 Assert.Contains("Applied", (object[])bridge.AS_GetProviderNames());
             }
         }
