@@ -109,7 +109,7 @@ namespace AppServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Console.WriteLine("ProgramLogin " + Show(pDataIN));
-            if (pDataIN.Length != 2 || !User.Equals(pDataIN[0]) || !Password.Equals(pDataIN[1]))
+            if (!User.Equals(pDataIN[0]) || !Password.Equals(pDataIN[1]))
             {
                 pDataOUT = new object[0];
                 pStError = "The user or password is wrong";
