@@ -351,9 +351,13 @@ namespace KNmPnotuBD
             // arguments after a reconnect.
             g_valueA = valueA;
             g_valueB = valueB;
-            // The channel is cast to IClientChannel in Dispose, so whatever ServiceWrapper.Channel
-            // returns has to support that cast. Calling this again replaces the channel reference,
-            // but the previous channel is not closed here.
+            // The channel is cast to IClientChannel here and in Dispose, so whatever
+            // ServiceWrapper.Channel returns has to support that cast. Calling this again replaces
+            // the channel, and the previous one, often faulted after a drop, is aborted first.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmPnotuWCF>(valueA, valueB).Channel;
         }
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
