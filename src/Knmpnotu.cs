@@ -18,7 +18,7 @@ namespace KNmPnotuBD
         /// <summary>
         /// Must be called before any other member. It creates the channel that all other calls use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -54,8 +54,8 @@ namespace KNmPnotuBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPnotu()
         {
@@ -68,7 +68,7 @@ namespace KNmPnotuBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
           
             // Only a result of 1 counts as a failed login here. ProgramLogin returns 0 when the
             // connection or a timeout fails, so that case does not throw here. The retried call
@@ -345,12 +345,12 @@ namespace KNmPnotuBD
 
         #region IAppServerBridge Members
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // These values are kept so InicializaServer can rebuild the channel with the same
             // arguments after a reconnect.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The channel is cast to IClientChannel here and in Dispose, so whatever
             // ServiceWrapper.Channel returns has to support that cast. Calling this again replaces
             // the channel, and the previous one, often faulted after a drop, is aborted first.
@@ -358,7 +358,7 @@ namespace KNmPnotuBD
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKNmPnotuWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPnotuWCF>(host, port).Channel;
         }
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
