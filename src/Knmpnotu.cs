@@ -522,8 +522,7 @@ namespace KNmPnotuBD
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(DataIN);
-                return retorno;
+                return com.GenerarRMT(DataIN);
             }
             catch (FaultException ex)
             {
